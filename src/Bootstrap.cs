@@ -27,6 +27,8 @@ public class Bootstrap : MonoBehaviour
 
             _isInitialized = true;
         }
+
+        LoadMainMenu();
     }
 
     private void LoadMainMenu()

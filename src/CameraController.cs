@@ -24,9 +24,8 @@ public class CameraController : MonoBehaviour
             var follow = _vcam.GetComponent<CinemachineFollow>();
             if (follow != null)
             {
-                // Only the vertical part of the offset seeds the zoom, but HandleZoom compares
-                // _targetZoom with the full length of the offset.
-                _targetZoom = follow.FollowOffset.y;
+                // HandleZoom eases the offset's length toward _targetZoom, so the length seeds it.
+                _targetZoom = follow.FollowOffset.magnitude;
             }
         }
     }

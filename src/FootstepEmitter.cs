@@ -29,7 +29,9 @@ public class FootstepEmitter : MonoBehaviour
 
     private bool ShouldPlaySound()
     {
-        return true;
+        // Animation events can fire while the body stands still, so only a moving parent makes a sound.
+        Vector3 velocity = _parentCC != null ? _parentCC.velocity : _parentAgent != null ? _parentAgent.velocity : Vector3.zero;
+        return velocity.magnitude > velocityThreshold;
     }
 
     private void PlaySound()

@@ -41,6 +41,8 @@ public class InputManager : Singleton<InputManager>
         // map.
         _inputActions.Player.Pause.performed += _ => GameManager.Instance.TogglePause();
         _inputActions.UserInterface.Pause.performed += _ => GameManager.Instance.TogglePause();
+        // With the Player map off in the inventory, the UI map's key is the one that closes it.
+        _inputActions.UserInterface.Inventory.performed += _ => ToggleInventory();
 
         // Starts in UI mode, so player actions stay off until EnableGameplayInput is called.
         EnableUIInput();

@@ -256,10 +256,6 @@ public class PlayerController : MonoBehaviour
             _moveVector.y += _gravity;
         }
 
-        // The controller moves twice per frame: input and gravity here, then input, gravity and
-        // knockback below, so _moveVector is applied twice.
-        _cc.Move(_moveVector * Time.deltaTime);
-
         // Below 0.1 the push is snapped to zero so the lerp tail does not creep forever.
         if (_knockbackVelocity.magnitude > 0.1f)
         {
@@ -270,6 +266,7 @@ public class PlayerController : MonoBehaviour
             _knockbackVelocity = Vector3.zero;
         }
 
+        // One move a frame: input, gravity and knockback together.
         Vector3 finalMove = _moveVector + _knockbackVelocity;
 
         _cc.Move(finalMove * Time.deltaTime);

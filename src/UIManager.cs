@@ -38,6 +38,7 @@ public class UIManager : Singleton<UIManager>
     {
         GameManager.Instance.OnStateChanged += HandleGameStateChanged;
         InputManager.Instance.OnInventoryToggle += ToggleInventory;
+        if (inventoryUI) inventoryUI.Init();
         // Starts with every screen hidden until the first state change selects one.
         HideAllScreens();
     }

@@ -1,0 +1,7 @@
+public enum EnemyAttackStyle
+{
+    MeleeStab,
+    MeleeSwing,
+    MeleeSmash,
+    RangedShoot
+}

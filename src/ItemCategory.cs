@@ -1,0 +1,9 @@
+/// <summary>
+/// Equipment slots accept only their own category, such as the two boot slots.
+/// </summary>
+public enum ItemCategory
+{
+    Generic,
+    Key,
+    Boots
+}

@@ -1,0 +1,8 @@
+public enum WeaponAnimationType
+{
+    None,
+    Shoot,
+    Stab,
+    Swing,
+    Smash
+}
