@@ -24,8 +24,6 @@ namespace UnityEngine
             }
             return new AudioClip { name = name, length = size / (float)(channels * bits / 8) / rate };
         }
-
-        public static AudioClip Create(string name, float length) => new AudioClip { name = name, length = length };
     }
 
     public class AudioSource : Behaviour
