@@ -235,9 +235,8 @@ namespace UnityEngine
                 catch (Exception e) when (!RethrowExceptions)
                 {
                     Debug.LogException(e);
-                    more = false;
-                    co._stack.Clear();
-                    co._stack.Push(top);
+                    StopCoroutine(co);
+                    return;
                 }
                 if (co._done) return;
                 if (!more)

@@ -10,7 +10,7 @@ namespace DG.Tweening
 {
     public delegate void TweenCallback();
 
-    public enum Ease { Unset, Linear, InSine, OutSine, InQuad, OutQuad, InExpo, OutExpo, OutBack, OutElastic, OutBounce }
+    public enum Ease { Unset, Linear, OutSine, InQuad, OutQuad, InExpo, OutBack, OutElastic, OutBounce }
     public enum RotateMode { Fast, FastBeyond360 }
 
     public abstract class Tween
@@ -23,8 +23,6 @@ namespace DG.Tweening
         internal bool _killed;
         internal bool _started;
         internal TweenCallback _onComplete;
-
-        public bool IsActive() => !_killed;
 
         /// <summary>Moves to time t of the tween (0..duration).</summary>
         internal abstract void Goto(float t);
@@ -80,11 +78,9 @@ namespace DG.Tweening
             switch (ease)
             {
                 case Ease.Linear: return t;
-                case Ease.InSine: return 1f - MathF.Cos(t * MathF.PI / 2f);
                 case Ease.OutSine: return MathF.Sin(t * MathF.PI / 2f);
                 case Ease.InQuad: return t * t;
                 case Ease.InExpo: return t <= 0f ? 0f : MathF.Pow(2f, 10f * (t - 1f));
-                case Ease.OutExpo: return t >= 1f ? 1f : 1f - MathF.Pow(2f, -10f * t);
                 case Ease.OutBack: { const float s = 1.70158f; float u = t - 1f; return u * u * ((s + 1f) * u + s) + 1f; }
                 case Ease.OutElastic:
                     return t <= 0f ? 0f : t >= 1f ? 1f : MathF.Pow(2f, -10f * t) * MathF.Sin((t * 10f - 0.75f) * (2f * MathF.PI / 3f)) + 1f;
