@@ -18,11 +18,10 @@ public class EnemyTests : LevelTest
 
     static EnemyController[] Enemies() => EngineLoop.Roots().SelectMany(r => r.GetComponentsInChildren<EnemyController>()).ToArray();
 
-    // The player aims with the mouse ahead (+z) and stands on its own layer, out of its enemyMask.
+    // The player aims with the mouse ahead (+z).
     void Level(WeaponFormSO form = null)
     {
         BuildLevel(form ?? Form("Spear", WeaponAnimationType.Stab));
-        Player.gameObject.layer = 3;
         InputSystem.QueuePointer(new Vector2(960, 900));
         Wait(0.5f);
     }

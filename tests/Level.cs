@@ -54,6 +54,7 @@ public abstract class LevelTest : GameTest
 
         GameObject player = Make("Player");
         player.tag = "Player";
+        player.layer = LayerMask.NameToLayer("Player");
         Transform holder = Make("ModelHolder", Vector3.zero, player.transform).transform;
         holder.gameObject.SetActive(true);
         Player = player.AddComponent<PlayerController>();

@@ -18,7 +18,7 @@ public class WorldTests : LevelTest
         Boot("Gameplay");
         var crate = Make("Crate", new Vector3(1, 0, 2)).AddComponent<DestructibleObject>();
         Set(crate, "health", 15f);
-        Set(crate, "breakSound", AudioClip.Create("Break", 0.5f));
+        Set(crate, "breakSound", Resources.Load<AudioClip>("CombatTheme"));
         int broken = 0;
         crate.OnDestroyed += () => broken++;
         Activate(crate);
@@ -212,7 +212,7 @@ public class WorldTests : LevelTest
     {
         BuildLevel();
         var legs = Make("Legs", Vector3.zero, Player.transform).AddComponent<FootstepEmitter>();
-        Set(legs, "stepSounds", new[] { AudioClip.Create("Step", 0.3f) });
+        Set(legs, "stepSounds", new[] { Resources.Load<AudioClip>("BossTheme") });
         Activate(legs);
         Frames();
         legs.OnFootstep();
