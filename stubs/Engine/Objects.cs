@@ -29,6 +29,11 @@ namespace UnityEngine
         public RuntimeInitializeOnLoadMethodAttribute(RuntimeInitializeLoadType loadType) { this.loadType = loadType; }
     }
 
+    public class MissingReferenceException : SystemException
+    {
+        public MissingReferenceException(string message) : base(message) { }
+    }
+
     public class Object
     {
         private string _name;
@@ -47,6 +52,12 @@ namespace UnityEngine
         public override bool Equals(object other) => other is Object o ? this == o : other == null && _destroyed;
         public override int GetHashCode() => base.GetHashCode();
         public override string ToString() => $"{name} ({GetType().Name})";
+
+        /// <summary>A destroyed object's native side is gone: using it throws, as in Unity.</summary>
+        internal void ThrowIfDestroyed()
+        {
+            if (_destroyed) throw new MissingReferenceException($"The object of type '{GetType().Name}' has been destroyed but you are still trying to access it.");
+        }
 
         public static T Instantiate<T>(T original) where T : Object => (T)Prefabs.Clone(original, null, false, default, default);
 
@@ -158,7 +169,11 @@ namespace UnityEngine
             return c;
         }
 
-        public Component GetComponent(Type type) => _components.FirstOrDefault(c => type.IsInstanceOfType(c) && !c._destroyed);
+        public Component GetComponent(Type type)
+        {
+            ThrowIfDestroyed();
+            return _components.FirstOrDefault(c => type.IsInstanceOfType(c) && !c._destroyed);
+        }
         public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
         public T[] GetComponents<T>() => _components.Where(c => c is T && !c._destroyed).Cast<T>().ToArray();
 
@@ -199,8 +214,8 @@ namespace UnityEngine
         public override string name { get => _gameObject?.name; set { if (_gameObject != null) _gameObject.name = value; } }
         public string tag { get => _gameObject.tag; set => _gameObject.tag = value; }
         public bool CompareTag(string tag) => _gameObject.CompareTag(tag);
-        public T GetComponent<T>() => _gameObject.GetComponent<T>();
-        public Component GetComponent(Type type) => _gameObject.GetComponent(type);
+        public T GetComponent<T>() { ThrowIfDestroyed(); return _gameObject.GetComponent<T>(); }
+        public Component GetComponent(Type type) { ThrowIfDestroyed(); return _gameObject.GetComponent(type); }
         public T GetComponentInChildren<T>(bool includeInactive = false) => _gameObject.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => _gameObject.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>() => _gameObject.GetComponentInParent<T>();
