@@ -71,7 +71,7 @@ public class PlayerTests : LevelTest
 
         Press("<Keyboard>/w");
         Player.LockMovement(true);
-        Player.AddKnockback(Player.transform.position + Vector3.left, 10f);
+        Player.AddKnockback(Player.transform.position - Vector3.right, 10f);
         Vector3 at = Player.transform.position;
         Wait(0.5f);
         Assert.True(Player.transform.position == at);

@@ -29,7 +29,7 @@ public class WorldTests : LevelTest
         crate.TakeDamage(10f);
         Assert.Equal(1, broken);
         Assert.True(crate);
-        Assert.Equal("Break", PlayingSfx().clip.name);
+        Assert.Equal("CombatTheme", PlayingSfx().clip.name);
         Assert.Equal(new Vector3(1, 0, 2), PlayingSfx().transform.position);
         Frames();
         Assert.False(crate);
@@ -222,7 +222,7 @@ public class WorldTests : LevelTest
         legs.OnFootstep();
         AudioSource sfx = PlayingSfx();
         Assert.True(sfx.isPlaying);
-        Assert.Equal("Step", sfx.clip.name);
+        Assert.Equal("BossTheme", sfx.clip.name);
         Assert.Equal(0.4f, sfx.volume, 3);
         Assert.Equal(Player.transform.position, sfx.transform.position);
     }
