@@ -15,10 +15,9 @@ namespace UnityEngine.InputSystem.Controls
 
     public class ButtonControl : InputControl
     {
-        internal int _pressFrame = -1, _releaseFrame = -1;
+        internal int _pressFrame = -1;
         public bool isPressed { get; internal set; }
         public bool wasPressedThisFrame => _pressFrame == Time.frameCount;
-        public bool wasReleasedThisFrame => _releaseFrame == Time.frameCount;
         public float ReadValue() => isPressed ? 1f : 0f;
     }
 
@@ -108,7 +107,6 @@ namespace UnityEngine.InputSystem
             if (button.isPressed == pressed) return;
             button.isPressed = pressed;
             if (pressed) button._pressFrame = Time.frameCount;
-            else button._releaseFrame = Time.frameCount;
             Notify(button);
         });
 
@@ -276,8 +274,6 @@ namespace UnityEngine.InputSystem
             return action;
         }
 
-        public InputAction FindAction(string actionName) => _actions.FirstOrDefault(a => a.name == actionName);
-        public bool enabled => _actions.Any(a => a.enabled);
         public void Enable() => _actions.ForEach(a => a.Enable());
         public void Disable() => _actions.ForEach(a => a.Disable());
         public void Dispose() => _actions.ForEach(a => a.Dispose());

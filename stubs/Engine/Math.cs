@@ -233,13 +233,5 @@ namespace UnityEngine
         }
 
         public static int NameToLayer(string name) => Array.IndexOf(Layers, name);
-        public static string LayerToName(int layer) => layer >= 0 && layer < 32 ? Layers[layer] ?? "" : "";
-
-        public static int GetMask(params string[] names)
-        {
-            int mask = 0;
-            foreach (string n in names) { int l = NameToLayer(n); if (l >= 0) mask |= 1 << l; }
-            return mask;
-        }
     }
 }

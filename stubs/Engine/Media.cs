@@ -108,8 +108,6 @@ namespace UnityEngine
     {
         internal readonly Dictionary<int, Color> _colors = new Dictionary<int, Color>();
         public void SetColor(int nameID, Color value) => _colors[nameID] = value;
-        public Color GetColor(int nameID) => _colors.TryGetValue(nameID, out Color c) ? c : default;
-        public bool isEmpty => _colors.Count == 0;
     }
 
     public class Renderer : Behaviour
@@ -123,14 +121,6 @@ namespace UnityEngine
             if (properties == null) return;
             _block = new MaterialPropertyBlock();
             foreach (var p in properties._colors) _block._colors[p.Key] = p.Value;
-        }
-
-        public bool HasPropertyBlock() => _block != null && !_block.isEmpty;
-
-        public void GetPropertyBlock(MaterialPropertyBlock dest)
-        {
-            dest._colors.Clear();
-            if (_block != null) foreach (var p in _block._colors) dest._colors[p.Key] = p.Value;
         }
     }
 

@@ -78,11 +78,10 @@ namespace UnityEngine
     public sealed class Coroutine : YieldInstruction
     {
         internal MonoBehaviour _owner;
-        internal readonly Stack<IEnumerator> _stack = new Stack<IEnumerator>();
+        internal IEnumerator _routine;
         internal bool _done;
         internal int _resumeFrame;
         internal float _resumeTime = float.MinValue;
-        internal Coroutine _waitingOn;
     }
 
     public static class EngineLoop
@@ -125,8 +124,6 @@ namespace UnityEngine
             }
             return _methods[(type, method)] = found;
         }
-
-        internal static bool Has(Behaviour b, string method) => Find(b.GetType(), method) != null;
 
         internal static void Call(Behaviour b, string method, object arg = null)
         {
@@ -200,8 +197,7 @@ namespace UnityEngine
 
         internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
         {
-            var co = new Coroutine { _owner = owner };
-            co._stack.Push(routine);
+            var co = new Coroutine { _owner = owner, _routine = routine };
             _coroutines.Add(co);
             Advance(co);
             return co;
@@ -219,47 +215,23 @@ namespace UnityEngine
             foreach (Coroutine co in _coroutines.Where(c => c._owner == (object)owner).ToArray()) StopCoroutine(co);
         }
 
+        /// <summary>Runs to the next yield: WaitForSeconds waits in game time, anything else a frame.</summary>
         private static void Advance(Coroutine co)
         {
             co._resumeFrame = Time.frameCount + 1;
             co._resumeTime = float.MinValue;
-            co._waitingOn = null;
-            while (!co._done)
+            bool more;
+            try
             {
-                IEnumerator top = co._stack.Peek();
-                bool more;
-                try
-                {
-                    more = top.MoveNext();
-                }
-                catch (Exception e) when (!RethrowExceptions)
-                {
-                    Debug.LogException(e);
-                    StopCoroutine(co);
-                    return;
-                }
-                if (co._done) return;
-                if (!more)
-                {
-                    co._stack.Pop();
-                    if (co._stack.Count == 0) StopCoroutine(co);
-                    continue;
-                }
-                switch (top.Current)
-                {
-                    case WaitForSeconds wait:
-                        co._resumeTime = Time.time + wait._seconds;
-                        return;
-                    case Coroutine other:
-                        co._waitingOn = other;
-                        return;
-                    case IEnumerator nested:
-                        co._stack.Push(nested);
-                        continue;
-                    default:
-                        return;
-                }
+                more = co._routine.MoveNext();
             }
+            catch (Exception e) when (!RethrowExceptions)
+            {
+                Debug.LogException(e);
+                more = false;
+            }
+            if (!more) StopCoroutine(co);
+            else if (co._routine.Current is WaitForSeconds wait) co._resumeTime = Time.time + wait._seconds;
         }
 
         private static void RunCoroutines()
@@ -269,7 +241,6 @@ namespace UnityEngine
                 if (co._done) continue;
                 if (!co._owner || !co._owner.gameObject.activeInHierarchy) { StopCoroutine(co); continue; }
                 if (Time.frameCount < co._resumeFrame || Time.time < co._resumeTime) continue;
-                if (co._waitingOn != null && !co._waitingOn._done) continue;
                 Advance(co);
             }
         }
@@ -443,11 +414,7 @@ namespace UnityEngine.SceneManagement
         internal Scene(string name, int buildIndex) { this.name = name; this.buildIndex = buildIndex; }
     }
 
-    public class AsyncOperation : YieldInstruction
-    {
-        public bool isDone => SceneManager.GetActiveScene().name == _scene;
-        internal string _scene;
-    }
+    public class AsyncOperation : YieldInstruction { }
 
     public static class SceneManager
     {
@@ -468,7 +435,7 @@ namespace UnityEngine.SceneManagement
         public static AsyncOperation LoadSceneAsync(string sceneName)
         {
             EngineLoop.RequestScene(sceneName);
-            return new AsyncOperation { _scene = sceneName };
+            return new AsyncOperation();
         }
 
         internal static void RaiseSceneLoaded(Scene scene) => sceneLoaded?.Invoke(scene, LoadSceneMode.Single);

@@ -142,7 +142,6 @@ namespace UnityEngine
             if (t == typeof(bool)) return e.GetBoolean();
             if (t.IsEnum) return e.ValueKind == JsonValueKind.String ? Enum.Parse(t, e.GetString()) : Enum.ToObject(t, e.GetInt32());
             if (t.IsPrimitive) return Convert.ChangeType(e.GetDouble(), t, CultureInfo.InvariantCulture);
-            if (t == typeof(LayerMask)) return (LayerMask)e.GetInt32();
             if (typeof(Object).IsAssignableFrom(t)) return resolve?.Invoke(e.GetString(), t);
             if (t.IsArray)
             {
@@ -180,7 +179,6 @@ namespace UnityEngine
                 case Enum en: w.WriteNumberValue(Convert.ToInt32(en)); return;
                 case float f: w.WriteNumberValue(f); return;
                 case double d: w.WriteNumberValue(d); return;
-                case LayerMask m: w.WriteNumberValue(m.value); return;
                 case Object _: w.WriteStartObject(); w.WriteEndObject(); return;
                 case IList list:
                     w.WriteStartArray();

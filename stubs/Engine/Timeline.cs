@@ -7,20 +7,18 @@ using UnityEngine;
 
 namespace UnityEngine.Playables
 {
-    public enum PlayState { Paused, Playing }
-
     public class PlayableDirector : Behaviour
     {
         /// <summary>The timeline's length in seconds.</summary>
         public double duration = 1.0;
         public double time { get; set; }
-        public PlayState state { get; private set; }
+        private bool _playing;
         public event Action<PlayableDirector> stopped;
 
         public void Play()
         {
             time = 0;
-            state = PlayState.Playing;
+            _playing = true;
         }
 
         /// <summary>Applies the current time, kept within the timeline.</summary>
@@ -28,15 +26,15 @@ namespace UnityEngine.Playables
 
         public void Stop()
         {
-            if (state != PlayState.Playing) return;
-            state = PlayState.Paused;
+            if (!_playing) return;
+            _playing = false;
             time = 0;
             stopped?.Invoke(this);
         }
 
         private void Update()
         {
-            if (state != PlayState.Playing) return;
+            if (!_playing) return;
             time += Time.deltaTime;
             if (time >= duration) Stop();
         }
