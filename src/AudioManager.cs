@@ -142,7 +142,8 @@ public class AudioManager : Singleton<AudioManager>
     {
         if (clip == null) return;
         
-        // Если на грамофоне будет то же самое - игнорим; a crossfade still under way may be heading to another clip.
+        // Если на грамофоне будет то же самое - игнорим
+        // A crossfade still under way may be heading to another clip.
         if (musicSource.clip == clip && musicSource.isPlaying && !_isMusicFading) return;
 
         // Zero or negative selects the default, so a caller cannot ask for an instant switch.

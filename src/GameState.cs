@@ -1,5 +1,6 @@
 /// <summary>
-/// Boot comes first so that a fresh GameManager, whose state is the default value, sees MainMenu as a change.
+/// Boot comes first so that a fresh GameManager, whose state is the default value, sees Gameplay as a change
+/// when it starts in the gameplay scene.
 /// </summary>
 public enum GameState
 {

@@ -18,7 +18,6 @@ namespace UnityEngine.InputSystem.Controls
         internal int _pressFrame = -1;
         public bool isPressed { get; internal set; }
         public bool wasPressedThisFrame => _pressFrame == Time.frameCount;
-        public float ReadValue() => isPressed ? 1f : 0f;
     }
 
     public class AxisControl : InputControl
@@ -164,7 +163,6 @@ namespace UnityEngine.InputSystem
         private object _value;
         private bool _inProgress;
 
-        public string name { get; }
         public InputActionType type { get; }
         public bool enabled { get; private set; }
 
@@ -174,7 +172,6 @@ namespace UnityEngine.InputSystem
 
         public InputAction(string name = null, InputActionType type = InputActionType.Button)
         {
-            this.name = name;
             this.type = type;
         }
 
@@ -263,8 +260,7 @@ namespace UnityEngine.InputSystem
     public class InputActionMap : IDisposable
     {
         private readonly List<InputAction> _actions = new List<InputAction>();
-        public string name { get; }
-        public InputActionMap(string name) { this.name = name; }
+        public InputActionMap(string name) { }
 
         public InputAction AddAction(string name, InputActionType type = InputActionType.Button, string binding = null)
         {

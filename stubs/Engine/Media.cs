@@ -130,7 +130,6 @@ namespace UnityEngine
     {
         private readonly Dictionary<string, float> _floats = new Dictionary<string, float>();
         public void SetFloat(string name, float value) => _floats[name] = value;
-        public float GetFloat(string name) => _floats.TryGetValue(name, out float v) ? v : 0f;
     }
 
     /// <summary>Editor-only drawing: the player draws nothing.</summary>

@@ -229,7 +229,6 @@ namespace UnityEngine.AI
     public class NavMeshAgent : Behaviour
     {
         public float speed = 3.5f;
-        public float stoppingDistance;
         public bool isStopped { get; set; }
         public Vector3 velocity { get; set; }
         public Vector3 destination { get; private set; }
@@ -268,7 +267,7 @@ namespace UnityEngine.AI
             Vector3 pos = transform.position;
             Vector3 to = destination - pos;
             to.y = 0f;
-            float remaining = to.magnitude - stoppingDistance;
+            float remaining = to.magnitude;
             if (remaining <= 0.001f) { velocity = Vector3.zero; return; }
             float step = Math.Min(speed * Time.deltaTime, remaining);
             Vector3 dir = to.normalized;

@@ -14,7 +14,6 @@ namespace UnityEngine
     public static class Time
     {
         public static float deltaTime { get; internal set; }
-        public static float unscaledDeltaTime { get; internal set; }
         public static float time { get; internal set; }
         public static float unscaledTime { get; internal set; }
         public static int frameCount { get; internal set; }
@@ -346,7 +345,6 @@ namespace UnityEngine
         public static void Frame(float dt = FrameTime)
         {
             Time.frameCount++;
-            Time.unscaledDeltaTime = dt;
             Time.deltaTime = dt * Time.timeScale;
             Time.unscaledTime += dt;
             Time.time += Time.deltaTime;
@@ -390,7 +388,7 @@ namespace UnityEngine
             _buildIndices.Clear();
             _pendingScene = null;
             Time.timeScale = 1f;
-            Time.time = Time.unscaledTime = Time.deltaTime = Time.unscaledDeltaTime = 0f;
+            Time.time = Time.unscaledTime = Time.deltaTime = 0f;
             Time.frameCount = 0;
             Application.isQuitting = false;
             Cursor.lockState = CursorLockMode.None;

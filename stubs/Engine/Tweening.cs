@@ -10,7 +10,7 @@ namespace DG.Tweening
 {
     public delegate void TweenCallback();
 
-    public enum Ease { Unset, Linear, OutSine, InQuad, OutQuad, InExpo, OutBack, OutElastic, OutBounce }
+    public enum Ease { Linear, OutSine, InQuad, OutQuad, InExpo, OutBack, OutElastic, OutBounce }
     public enum RotateMode { Fast, FastBeyond360 }
 
     public abstract class Tween

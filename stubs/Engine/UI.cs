@@ -17,7 +17,6 @@ namespace UnityEngine.Events
     {
         [NonSerialized] private List<UnityAction> _listeners = new List<UnityAction>();
         public void AddListener(UnityAction call) => (_listeners ??= new List<UnityAction>()).Add(call);
-        public void RemoveListener(UnityAction call) => _listeners?.Remove(call);
 
         public void Invoke()
         {
@@ -31,7 +30,6 @@ namespace UnityEngine.Events
     {
         [NonSerialized] private List<UnityAction<T0>> _listeners = new List<UnityAction<T0>>();
         public void AddListener(UnityAction<T0> call) => (_listeners ??= new List<UnityAction<T0>>()).Add(call);
-        public void RemoveListener(UnityAction<T0> call) => _listeners?.Remove(call);
 
         public void Invoke(T0 arg0)
         {
@@ -71,7 +69,6 @@ namespace UnityEngine.UI
         [SerializeField] private SliderEvent m_OnValueChanged = new SliderEvent();
 
         public SliderEvent onValueChanged => m_OnValueChanged;
-        public float minValue { get => m_MinValue; set { m_MinValue = value; Set(m_Value); } }
         public float maxValue { get => m_MaxValue; set { m_MaxValue = value; Set(m_Value); } }
 
         /// <summary>Clamped to the range; onValueChanged is raised only when the value changes.</summary>
@@ -89,7 +86,6 @@ namespace UnityEngine.UI
     public class Image : Behaviour
     {
         public Sprite sprite;
-        public Color color = Color.white;
     }
 }
 
