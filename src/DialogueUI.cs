@@ -27,6 +27,8 @@ public class DialogueUI : MonoBehaviour
         _currentData = data;
         _onComplete = onComplete;
         _currentIndex = 0;
+        // A line of an earlier dialogue may still be typing.
+        _isTyping = false;
         DisplayNextLine();
     }
 

@@ -8,13 +8,22 @@ public class InteractableHighlighter : MonoBehaviour
 {
     [SerializeField] private TextMeshProUGUI promptLabel;
 
+    private bool _isHighlighted;
+
     private void Awake()
     {
         if (promptLabel) promptLabel.gameObject.SetActive(false);
     }
 
+    // The prompt can change while the player stands here, as when a lever is pulled.
+    private void Update()
+    {
+        if (_isHighlighted) Highlight();
+    }
+
     public void Highlight()
     {
+        _isHighlighted = true;
         IInteractable interactable = GetComponent<IInteractable>();
         if (promptLabel == null || interactable == null) return;
 
@@ -24,6 +33,7 @@ public class InteractableHighlighter : MonoBehaviour
 
     public void Unhighlight()
     {
+        _isHighlighted = false;
         if (promptLabel) promptLabel.gameObject.SetActive(false);
     }
 }

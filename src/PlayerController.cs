@@ -665,7 +665,8 @@ public class PlayerController : MonoBehaviour
 
         if (_currentModelInstance) _currentModelInstance.SetActive(false);
 
-        UIManager.Instance.ShowScreen(UIScreenType.Loading);
+        // Boot shows the Loading screen and makes the reload's Gameplay a change, which brings the HUD back.
+        GameManager.Instance.SetState(GameState.Boot);
 
         // Gives the loading screen time to appear before the level reloads.
         yield return new WaitForSeconds(1.5f);

@@ -123,6 +123,8 @@ public class UIManager : Singleton<UIManager>
                 break;
             case GameState.MainMenu:
                 ShowScreen(UIScreenType.MainMenu);
+                // The overlay of a finished level lives on with this canvas and would cover the menu.
+                if (fadeOverlay != null) fadeOverlay.gameObject.SetActive(false);
                 break;
             case GameState.Gameplay:
                 ShowScreen(UIScreenType.HUD);

@@ -80,7 +80,14 @@ public class EnemyTests : LevelTest
         Assert.Equal(0f, e.GetComponent<HealthComponent>().CurrentHealth);
         Assert.False(e.GetComponent<Collider>().enabled);
         Assert.False(e.GetComponent<NavMeshAgent>().enabled);
-        Wait(1.2f);
+        var orb = Find<SoulOrb>("SoulOrb(Clone)");
+        Press("<Keyboard>/w");
+        Wait(0.6f);
+        Release("<Keyboard>/w");
+        Assert.Equal(10, SaveManager.Instance.Progress.SoulsCollected);
+        Assert.Contains(orb.gameObject, ObjectPooler.Instance.poolDictionary["SoulOrb"]);
+        Assert.False(orb.gameObject.activeSelf);
+        Wait(0.6f);
         Assert.True(e.gameObject.activeSelf);
         Wait(0.2f);
         Assert.False(e.gameObject.activeSelf);

@@ -73,6 +73,7 @@ public class InteractionTests : LevelTest
         Assert.True(Shows(leverPrompt, "E - Pull Lever"));
 
         Tap(E);
+        Assert.False(Shows(leverPrompt, "E - Pull Lever"));
         Press("<Keyboard>/d");
         Wait(1.4f);
         Release("<Keyboard>/d");

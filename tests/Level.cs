@@ -43,6 +43,12 @@ public abstract class LevelTest : GameTest
     protected PlayerController BuildLevel(WeaponFormSO form = null, params WeaponFormSO[] allForms)
     {
         Boot("Gameplay");
+        return FillScene(form, allForms);
+    }
+
+    /// <summary>The objects a load of the gameplay scene brings.</summary>
+    protected PlayerController FillScene(WeaponFormSO form = null, params WeaponFormSO[] allForms)
+    {
         GameObject cam = Make("Main Camera", new Vector3(0, 10, -10));
         cam.tag = "MainCamera";
         cam.transform.rotation = Quaternion.Euler(45, 0, 0);

@@ -101,6 +101,9 @@ public class PlayerTests : LevelTest
         Assert.True(Player != null);
         Wait(0.2f);
         Assert.True(Player == null && MainCamera == null);
+        FillScene();
+        Assert.Null(Find<Image>("Loading"));
+        Assert.Equal("100 / 100", Text("HealthText"));
     }
 
     [Fact]

@@ -82,6 +82,11 @@ public class StoryTests : LevelTest
         ui.DisplayNextLine();
         Assert.Equal("Hero", Text("Name"));
         Assert.Equal("H", Text("Text"));
+        var next = ScriptableObject.CreateInstance<DialogueDataSO>();
+        next.lines = new[] { new DialogueLine { characterName = "Guard", text = "Stop!" } };
+        ui.StartDialogue(next, null);
+        Assert.Equal("Guard", Text("Name"));
+        Assert.Equal("S", Text("Text"));
     }
 
     [Fact]

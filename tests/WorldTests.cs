@@ -153,6 +153,7 @@ public class WorldTests : LevelTest
         Wait(1f);
         Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
         Assert.Equal(GameState.MainMenu, GameManager.Instance.CurrentState);
+        Assert.True(Find<CanvasGroup>("FadeOverlay") == null && Find<UnityEngine.UI.Button>("NewGameButton") != null);
     }
 
     [Fact]
