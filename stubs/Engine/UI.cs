@@ -63,7 +63,6 @@ namespace UnityEngine.UI
     {
         [Serializable] public class SliderEvent : UnityEvent<float> { }
 
-        [SerializeField] private float m_MinValue;
         [SerializeField] private float m_MaxValue = 1f;
         [SerializeField] private float m_Value;
         [SerializeField] private SliderEvent m_OnValueChanged = new SliderEvent();
@@ -71,12 +70,12 @@ namespace UnityEngine.UI
         public SliderEvent onValueChanged => m_OnValueChanged;
         public float maxValue { get => m_MaxValue; set { m_MaxValue = value; Set(m_Value); } }
 
-        /// <summary>Clamped to the range; onValueChanged is raised only when the value changes.</summary>
+        /// <summary>Clamped to 0..maxValue; onValueChanged is raised only when the value changes.</summary>
         public float value { get => m_Value; set => Set(value); }
 
         private void Set(float v)
         {
-            v = Mathf.Clamp(v, m_MinValue, m_MaxValue);
+            v = Mathf.Clamp(v, 0f, m_MaxValue);
             if (v == m_Value) return;
             m_Value = v;
             m_OnValueChanged.Invoke(v);
