@@ -209,9 +209,8 @@ public class AudioManager : Singleton<AudioManager>
         // Pitch is randomised on the shared UI source, so for example pitchVar 0.1 gives a pitch
         // between 0.9 and 1.1 that stays set until the next call.
         uiSource.pitch = 1f + Random.Range(-pitchVar, pitchVar);
-        // The volume passed to PlayOneShot is scaled by the source volume, which SetSFXVolume also
-        // sets to SFXVolume.
-        uiSource.PlayOneShot(clip, SFXVolume * volumeMult);
+        // PlayOneShot scales by the source volume, which SetSFXVolume sets to SFXVolume.
+        uiSource.PlayOneShot(clip, volumeMult);
     }
 
     /// <summary>

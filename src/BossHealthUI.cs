@@ -28,6 +28,8 @@ public class BossHealthUI : MonoBehaviour
 
         UpdateNumbersText(maxHealth);
 
+        // A fade-out from Hide still running would fight the fade-in and then deactivate the bar.
+        canvasGroup.DOKill();
         // Alpha is reset before the fade so a second Show always fades in from fully transparent.
         canvasGroup.alpha = 0f;
         canvasGroup.DOFade(1f, 1f);

@@ -21,7 +21,8 @@ public class CutsceneManager : Singleton<CutsceneManager>
             return;
         }
 
-        // A new call while one is playing overwrites the stored director and end callback.
+        // A new call takes over, so the old director's end no longer restores control.
+        if (_activeDirector != null) _activeDirector.stopped -= OnCutsceneFinished;
         IsCutscenePlaying = true;
         _activeDirector = director;
         _onCutsceneEnd = onEnd;

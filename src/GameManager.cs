@@ -61,6 +61,7 @@ public class GameManager : Singleton<GameManager>
                 // state never carries it over.
                 Time.timeScale = 1f;
                 Singleton<InputManager>.Instance.EnableUIInput();
+                Cursor.lockState = CursorLockMode.None;
                 break;
             case GameState.Gameplay:
                 Time.timeScale = 1f;

@@ -28,6 +28,9 @@ public class HeavyObstacle : MonoBehaviour, IDamageable
 
     private void ProcessDamage(float amount)
     {
+        // Once broken, further hits before the destroy are ignored, so Die runs only once.
+        if (health <= 0) return;
+
         PlayerController player = FindFirstObjectByType<PlayerController>();
         
         // With no player or no form the hit is ignored silently, with no feedback at all.

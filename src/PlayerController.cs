@@ -472,12 +472,11 @@ public class PlayerController : MonoBehaviour
     {
         Sequence seq = DOTween.Sequence();
 
-        // Wind-up is appended twice, rotation then lift, so the impact callback fires partway
-        // through the downswing rather than at its end.
+        // Rotation and lift share the wind-up, so the impact callback fires as the downswing ends.
         float impactTime = currentForm.windUpDuration + currentForm.activeDuration;
 
         seq.Append(_currentModelInstance.transform.DOLocalRotate(new Vector3(-60, 0, 0), currentForm.windUpDuration).SetEase(Ease.OutSine));
-        seq.Append(_currentModelInstance.transform.DOLocalMove(new Vector3(0, 1.5f, 0), currentForm.windUpDuration).SetEase(Ease.OutSine));
+        seq.Join(_currentModelInstance.transform.DOLocalMove(new Vector3(0, 1.5f, 0), currentForm.windUpDuration).SetEase(Ease.OutSine));
 
         seq.Append(_currentModelInstance.transform.DOLocalRotate(new Vector3(70, 0, 0), currentForm.activeDuration).SetEase(Ease.InExpo));
         seq.Join(_currentModelInstance.transform.DOLocalMove(Vector3.zero, currentForm.activeDuration).SetEase(Ease.InExpo));
@@ -627,6 +626,12 @@ public class PlayerController : MonoBehaviour
         if (newForm.modelPrefab != null)
         {
             _currentModelInstance = Instantiate(newForm.modelPrefab, modelHolder);
+        }
+        else
+        {
+            // The old model is going, and the attack animations still need something to move.
+            _currentModelInstance = new GameObject(newForm.formName);
+            _currentModelInstance.transform.SetParent(modelHolder, false);
         }
 
         if (UIManager.Instance.InGameUI != null)

@@ -47,10 +47,9 @@ public class UIManager : Singleton<UIManager>
     {
         if (GameManager.Instance != null)
         {
-            // Only the state event is unsubscribed; the inventory toggle subscription on
-            // InputManager stays.
             GameManager.Instance.OnStateChanged -= HandleGameStateChanged;
         }
+        if (InputManager.Instance != null) InputManager.Instance.OnInventoryToggle -= ToggleInventory;
     }
 
     /// <summary>

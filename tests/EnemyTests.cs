@@ -137,6 +137,12 @@ public class EnemyTests : LevelTest
         Assert.Equal("600 / 600", Text("HealthNumbers"));
         Wait(11f);
         Assert.Equal(new[] { 15f, 30f }, hits.Distinct());
+
+        UIManager.Instance.BossHealthUI.Hide();
+        Wait(0.5f);
+        boss.StartFight(Player.transform);
+        Wait(1f);
+        Assert.Equal(1f, Find<CanvasGroup>("BossHealth").alpha);
     }
 
     [Fact]

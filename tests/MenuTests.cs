@@ -180,6 +180,7 @@ public class MenuTests : GameTest
         Tap("<Keyboard>/escape");
         Assert.Equal(GameState.Cutscene, GameManager.Instance.CurrentState);
         GameManager.Instance.SetState(GameState.MainMenu);
+        Assert.Equal(CursorLockMode.None, Cursor.lockState);
         Tap("<Keyboard>/e");
         Assert.Equal(1, interacts);
     }
@@ -204,7 +205,7 @@ public class MenuTests : GameTest
         audio.SetSFXVolume(0.5f);
         audio.PlaySFX(clip, 0f);
         var ui = audio.GetComponents<AudioSource>()[1];
-        Assert.Equal(("CombatTheme", 0.25f), ui.Sounding().Select(s => (s.clip.name, s.volume)).Single());
+        Assert.Equal(("CombatTheme", 0.5f), ui.Sounding().Select(s => (s.clip.name, s.volume)).Single());
 
         audio.PlayWorldSFX(clip, new Vector3(4, 0, 0), 0f);
         var sfx = EngineLoop.Roots().SelectMany(r => r.GetComponentsInChildren<PooledAudioSource>()).Single();

@@ -49,9 +49,12 @@ public class PlayerTests : LevelTest
         Wait(0.5f);
         var bow = Form("Bow", WeaponAnimationType.Shoot);
         bow.projectileTag = "EnemyProjectile";
-        foreach (var form in new[] { Form("Sword", WeaponAnimationType.Swing), Form("Spear", WeaponAnimationType.Stab), Form("Hammer", WeaponAnimationType.Smash), bow })
+        var fist = Form("Fist", WeaponAnimationType.Swing);
+        fist.modelPrefab = null;
+        foreach (var form in new[] { Form("Sword", WeaponAnimationType.Swing), Form("Spear", WeaponAnimationType.Stab), Form("Hammer", WeaponAnimationType.Smash), bow, fist })
         {
             Player.ChangeForm(form);
+            Frames();
             GameObject crate = Make("Crate", new Vector3(0, 0.5f, form == bow ? 6f : 1.5f));
             crate.AddComponent<BoxCollider>();
             var target = Activate(crate.AddComponent<DestructibleObject>());

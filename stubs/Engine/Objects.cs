@@ -116,7 +116,7 @@ namespace UnityEngine
             foreach (Type t in components) AddComponent(t);
         }
 
-        public Transform transform => _transform;
+        public Transform transform { get { ThrowIfDestroyed(); return _transform; } }
         public GameObject gameObject => this;
         public bool activeSelf => _activeSelf;
         public bool activeInHierarchy => _activeSelf && (_transform.parent == null || _transform.parent.gameObject.activeInHierarchy);

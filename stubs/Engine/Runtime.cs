@@ -167,7 +167,7 @@ namespace UnityEngine
             void Walk(GameObject go)
             {
                 list.Add(go);
-                foreach (Transform child in go.transform._children)
+                foreach (Transform child in go._transform._children)
                     if (!activeOnly || child.gameObject.activeSelf) Walk(child.gameObject);
             }
             Walk(root);
@@ -273,7 +273,7 @@ namespace UnityEngine
                     _liveSet.Remove(g);
                     _live.Remove(g);
                 }
-                go.transform.DetachFromParent();
+                go._transform.DetachFromParent();
             }
             else if (obj is Component comp)
             {
