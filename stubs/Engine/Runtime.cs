@@ -167,7 +167,7 @@ namespace UnityEngine
             void Walk(GameObject go)
             {
                 list.Add(go);
-                foreach (Transform child in go._transform._children)
+                foreach (Transform child in go.transform._children)
                     if (!activeOnly || child.gameObject.activeSelf) Walk(child.gameObject);
             }
             Walk(root);
