@@ -54,28 +54,28 @@ public class AudioManager : Singleton<AudioManager>
 
         // Without a GameManager instance no music follows state changes and nothing plays at
         // startup.
-        if (Singleton<GameManager>.Instance != null)
+        if (GameManager.Instance != null)
         {
-            Singleton<GameManager>.Instance.OnStateChanged += HandleStateMusic;
+            GameManager.Instance.OnStateChanged += HandleStateMusic;
             // Applies the current state at once, because the event only reports later changes.
-            HandleStateMusic(Singleton<GameManager>.Instance.CurrentState);
+            HandleStateMusic(GameManager.Instance.CurrentState);
         }
     }
 
     private void OnDestroy()
     {
-        if (Singleton<GameManager>.Instance != null)
+        if (GameManager.Instance != null)
         {
-            Singleton<GameManager>.Instance.OnStateChanged -= HandleStateMusic;
+            GameManager.Instance.OnStateChanged -= HandleStateMusic;
         }
     }
 
     private void LoadSettings()
     {
-        if (Singleton<SaveManager>.Instance != null && Singleton<SaveManager>.Instance.Settings != null)
+        if (SaveManager.Instance != null && SaveManager.Instance.Settings != null)
         {
-            MusicVolume = Singleton<SaveManager>.Instance.Settings.MusicVolume;
-            SFXVolume = Singleton<SaveManager>.Instance.Settings.SFXVolume;
+            MusicVolume = SaveManager.Instance.Settings.MusicVolume;
+            SFXVolume = SaveManager.Instance.Settings.SFXVolume;
         }
         else
         {
@@ -222,7 +222,7 @@ public class AudioManager : Singleton<AudioManager>
 
         // Uses the pooled object with the SFX tag; an empty pool or an object without
         // PooledAudioSource drops the sound silently.
-        var obj = Singleton<ObjectPooler>.Instance.SpawnFromPool(sfxPoolTag, position, Quaternion.identity);
+        var obj = ObjectPooler.Instance.SpawnFromPool(sfxPoolTag, position, Quaternion.identity);
         if (obj != null)
         {
             var pooledSource = obj.GetComponent<PooledAudioSource>();
@@ -246,12 +246,12 @@ public class AudioManager : Singleton<AudioManager>
             musicSource.volume = MusicVolume;
         }
 
-        if (Singleton<SaveManager>.Instance != null && Singleton<SaveManager>.Instance.Settings != null)
+        if (SaveManager.Instance != null && SaveManager.Instance.Settings != null)
         {
-            Singleton<SaveManager>.Instance.Settings.MusicVolume = MusicVolume;
+            SaveManager.Instance.Settings.MusicVolume = MusicVolume;
             // Every change is written to disk at once, so calling this from a slider saves once
             // per change.
-            Singleton<SaveManager>.Instance.SaveSettings();
+            SaveManager.Instance.SaveSettings();
         }
     }
 
@@ -261,10 +261,10 @@ public class AudioManager : Singleton<AudioManager>
         SFXVolume = Mathf.Clamp01(volume);
         uiSource.volume = SFXVolume;
 
-        if (Singleton<SaveManager>.Instance != null && Singleton<SaveManager>.Instance.Settings != null)
+        if (SaveManager.Instance != null && SaveManager.Instance.Settings != null)
         {
-            Singleton<SaveManager>.Instance.Settings.SFXVolume = SFXVolume;
-            Singleton<SaveManager>.Instance.SaveSettings();
+            SaveManager.Instance.Settings.SFXVolume = SFXVolume;
+            SaveManager.Instance.SaveSettings();
         }
     }
 

@@ -17,13 +17,13 @@ public class Bootstrap : MonoBehaviour
         {
             // Order matters: save data comes first so the audio settings can read saved volumes,
             // and GameManager comes last because its Init calls into InputManager.
-            Singleton<SaveManager>.Instance.Init();
-            Singleton<LocalizationManager>.Instance.Init();
-            Singleton<AudioManager>.Instance.Init();
-            Singleton<InputManager>.Instance.Init();
-            Singleton<ObjectPooler>.Instance.Init();
-            Singleton<UIManager>.Instance.Init();
-            Singleton<GameManager>.Instance.Init();
+            SaveManager.Instance.Init();
+            LocalizationManager.Instance.Init();
+            AudioManager.Instance.Init();
+            InputManager.Instance.Init();
+            ObjectPooler.Instance.Init();
+            UIManager.Instance.Init();
+            GameManager.Instance.Init();
 
             _isInitialized = true;
         }

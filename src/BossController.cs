@@ -168,7 +168,7 @@ public class BossController : MonoBehaviour, IDamageable
         if (_impulse) _impulse.GenerateImpulse(2.5f);
 
         // Спавн пыли (используем существующий VFX)
-        Singleton<ObjectPooler>.Instance.SpawnFromPool("HammerImpactVFX", transform.position + transform.forward * 3f, Quaternion.identity);
+        ObjectPooler.Instance.SpawnFromPool("HammerImpactVFX", transform.position + transform.forward * 3f, Quaternion.identity);
 
         // Зона поражения
         Collider[] hits = Physics.OverlapSphere(transform.position + transform.forward * 3f, smashRadius);

@@ -24,7 +24,7 @@ public class CameraTargetController : MonoBehaviour
         {
             // Runs only once, in Start; a player spawned later is not found, and LateUpdate then
             // does nothing.
-            var player = Object.FindFirstObjectByType<PlayerController>();
+            var player = FindFirstObjectByType<PlayerController>();
             if (player != null)
             {
                 playerTransform = player.transform;

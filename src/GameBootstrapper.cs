@@ -16,12 +16,12 @@ public static class GameBootstrapper
 
         // SaveManager is initialised before AudioManager, which reads volumes from its Settings
         // during Init.
-        Singleton<SaveManager>.Instance.Init();
-        Singleton<LocalizationManager>.Instance.Init();
-        Singleton<InputManager>.Instance.Init();
-        Singleton<AudioManager>.Instance.Init();
-        Singleton<ObjectPooler>.Instance.Init();
-        Singleton<UIManager>.Instance.Init();
-        Singleton<GameManager>.Instance.Init();
+        SaveManager.Instance.Init();
+        LocalizationManager.Instance.Init();
+        InputManager.Instance.Init();
+        AudioManager.Instance.Init();
+        ObjectPooler.Instance.Init();
+        UIManager.Instance.Init();
+        GameManager.Instance.Init();
     }
 }

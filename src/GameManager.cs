@@ -60,30 +60,30 @@ public class GameManager : Singleton<GameManager>
                 // Time scale is reset on every state so that leaving a paused (0) or slowed (0.5)
                 // state never carries it over.
                 Time.timeScale = 1f;
-                Singleton<InputManager>.Instance.EnableUIInput();
+                InputManager.Instance.EnableUIInput();
                 Cursor.lockState = CursorLockMode.None;
                 break;
             case GameState.Gameplay:
                 Time.timeScale = 1f;
-                Singleton<InputManager>.Instance.EnableGameplayInput();
+                InputManager.Instance.EnableGameplayInput();
                 Cursor.lockState = CursorLockMode.Locked;
                 break;
             case GameState.Paused:
             case GameState.Inventory:
             case GameState.LevelUp:
                 Time.timeScale = 0f;
-                Singleton<InputManager>.Instance.EnableUIInput();
+                InputManager.Instance.EnableUIInput();
                 Cursor.lockState = CursorLockMode.None;
                 break;
             case GameState.Cutscene:
                 Time.timeScale = 1f;
-                Singleton<InputManager>.Instance.EnableCutsceneInput();
+                InputManager.Instance.EnableCutsceneInput();
                 break;
             case GameState.GameOver:
             case GameState.Victory:
                 // Half speed for a slow-motion ending rather than a full freeze.
                 Time.timeScale = 0.5f;
-                Singleton<InputManager>.Instance.EnableUIInput();
+                InputManager.Instance.EnableUIInput();
                 Cursor.lockState = CursorLockMode.None;
                 break;
         }

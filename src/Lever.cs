@@ -18,12 +18,12 @@ public class Lever : MonoBehaviour, IInteractable
         _isActivated = true;
         handleTransform.DOLocalRotate(activeRotation, 0.5f).SetEase(Ease.OutBack);
         
-        if (Singleton<AudioManager>.Instance != null && switchSound != null)
-            Singleton<AudioManager>.Instance.PlaySFX(switchSound);
+        if (AudioManager.Instance != null && switchSound != null)
+            AudioManager.Instance.PlaySFX(switchSound);
         if (linkedGate != null)
         {
             linkedGate.Open();
-            Singleton<UIManager>.Instance.ShowPopup("The path is open...");
+            UIManager.Instance.ShowPopup("The path is open...");
         }
     }
 

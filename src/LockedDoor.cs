@@ -26,7 +26,7 @@ public class LockedDoor : MonoBehaviour, IInteractable
         if (_isOpen)
             return;
         // The item is only checked here and nothing removes it from the inventory.
-        if (Singleton<InventoryManager>.Instance.HasItem(requiredItemId))
+        if (InventoryManager.Instance.HasItem(requiredItemId))
         {
             Open();
         }
@@ -40,17 +40,17 @@ public class LockedDoor : MonoBehaviour, IInteractable
     {
         // Set first so the door counts as open at once, before the 1.5-second tween ends.
         _isOpen = true;
-        if (Singleton<AudioManager>.Instance)
-            Singleton<AudioManager>.Instance.PlaySFX(openSound);
+        if (AudioManager.Instance)
+            AudioManager.Instance.PlaySFX(openSound);
         doorModel.DOLocalRotate(openRotation, 1.5f).SetEase(Ease.OutBounce);
-        Singleton<UIManager>.Instance.ShowPopup("Door Opened");
+        UIManager.Instance.ShowPopup("Door Opened");
     }
 
     private void Deny()
     {
-        if (Singleton<AudioManager>.Instance)
-            Singleton<AudioManager>.Instance.PlaySFX(lockedSound);
-        Singleton<UIManager>.Instance.ShowPopup("Locked. Need a key.");
+        if (AudioManager.Instance)
+            AudioManager.Instance.PlaySFX(lockedSound);
+        UIManager.Instance.ShowPopup("Locked. Need a key.");
         doorModel.DOShakePosition(0.3f, 0.1f, 10);
     }
 

@@ -27,7 +27,7 @@ public class PersistentObject : MonoBehaviour
     {
         // Checked once at Start, so activations saved later during the same scene do not invoke
         // the event here.
-        if (Singleton<SaveManager>.Instance.Progress.PersistentObjectIDs.Contains(objectID))
+        if (SaveManager.Instance.Progress.PersistentObjectIDs.Contains(objectID))
         {
             OnAlreadyActivated?.Invoke();
         }
@@ -42,10 +42,10 @@ public class PersistentObject : MonoBehaviour
 
         // Skips IDs already recorded, so the list holds no duplicates and SaveProgress is not
         // called again.
-        if (!Singleton<SaveManager>.Instance.Progress.PersistentObjectIDs.Contains(objectID))
+        if (!SaveManager.Instance.Progress.PersistentObjectIDs.Contains(objectID))
         {
-            Singleton<SaveManager>.Instance.Progress.PersistentObjectIDs.Add(objectID);
-            Singleton<SaveManager>.Instance.SaveProgress();
+            SaveManager.Instance.Progress.PersistentObjectIDs.Add(objectID);
+            SaveManager.Instance.SaveProgress();
             Debug.Log("Saved state for: " + objectID);
         }
     }
