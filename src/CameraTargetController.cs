@@ -53,10 +53,10 @@ public class CameraTargetController : MonoBehaviour
         Vector2 mousePos = Mouse.current.position.ReadValue();
         
         // Переводим экранные координаты в нормализованные [-1, 1] относительно центра экрана
-        Vector3 v3 = _mainCamera.ScreenToViewportPoint(mousePos);
+        Vector3 viewportPoint = _mainCamera.ScreenToViewportPoint(mousePos);
         // Maps the viewport range 0 to 1 onto -1 to 1; for example a viewport x of 0.75 gives 0.5.
-        float normalX = (v3.x - 0.5f) * 2f;
-        float normalY = (v3.y - 0.5f) * 2f;
+        float normalX = (viewportPoint.x - 0.5f) * 2f;
+        float normalY = (viewportPoint.y - 0.5f) * 2f;
         
         // Ограничиваем, вдруг мышь уходит за экран
         normalX = Mathf.Clamp(normalX, -1f, 1f);

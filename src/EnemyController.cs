@@ -376,7 +376,7 @@ public class EnemyController : MonoBehaviour, IPooledObject, IDamageable
 
     private void FireProjectile()
     {
-        Vector3 spawnPos = transform.position + transform.forward + (Vector3.up * 1.0f);
+        Vector3 spawnPos = transform.position + transform.forward + Vector3.up;
         Quaternion rot = transform.rotation;
         
         GameObject proj = ObjectPooler.Instance.SpawnFromPool(projectileTag, spawnPos, rot);
